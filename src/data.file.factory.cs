@@ -53,7 +53,7 @@ namespace iomgr
                         }
                     }
                 }
-                retVal = new Recordset(data, fields, ',', '\n');
+                retVal = new Recordset(data, fields, this.Delimiters[0], '\n');
             }
             return retVal;
         }
@@ -227,9 +227,8 @@ namespace iomgr
                 types += aCol.DataType + ",";
             }
             // The column names and the types part are joined. types already starts with ";", so
-            // one separator ends up between them. This fails on a table with no columns, because
-            // the Substring length becomes -1.
-            fields = fields.Substring(0, fields.Length - 1) + types.Substring(0, types.Length - 1);
+            // one separator ends up between them. A table with no columns gives empty parts.
+            fields = fields.Substring(0, Math.Max(fields.Length - 1, 0)) + types.Substring(0, types.Length - 1);
             return fields;
         }
         

@@ -209,16 +209,11 @@ namespace iomgr
         {
             get
             {
-                // The cached name list is rebuilt only when the column count changes. A rename
-                // that keeps the count is not reflected.
-                bool columnsmatch = table.Columns.Count == fields.Count;
-                if(!columnsmatch)
+                // The name list is rebuilt on every read, so a new table or a renamed column shows.
+                fields = new List<string>();
+                foreach(DataColumn col in table.Columns)
                 {
-                    fields = new List<string>();
-                    foreach(DataColumn col in table.Columns)
-                    {
-                        fields.Add(col.ColumnName);
-                    }
+                    fields.Add(col.ColumnName);
                 }
                 return fields;
             }
@@ -270,9 +265,10 @@ namespace iomgr
             try
             {
                 // Accepts pending changes on the current row. Errors, such as an index into an
-                // empty table, are stored and not thrown. The result is always false.
+                // empty table, are stored and not thrown, and the result is false.
                 if(!(table.Rows[rowIndex].RowState == DataRowState.Unchanged))
                     table.Rows[rowIndex].AcceptChanges();
+                retVal = true;
             }
             catch(Exception ex)
             {
