@@ -210,7 +210,7 @@ namespace iomgr
             get
             {
                 // The name list is rebuilt on every read, so a new table or a renamed column shows.
-                fields = new List<string>();
+                IList<string> fields = new List<string>();
                 foreach(DataColumn col in table.Columns)
                 {
                     fields.Add(col.ColumnName);
@@ -301,8 +301,6 @@ namespace iomgr
         private int rowIndex = 0;
         
         private Exception lastError = null;
-        
-        private IList<string> fields = new List<string>();
         
         private bool bof = false;
         
