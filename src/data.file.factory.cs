@@ -53,6 +53,10 @@ namespace iomgr
                         }
                     }
                 }
+                // With a heading delimiter the table starts with the column names, written by
+                // WriteData, so the text up to that delimiter is not read as a record.
+                if(this.Delimiters.Length > 2)
+                    data = data.Substring(data.IndexOf(this.Delimiters[2]) + 1);
                 retVal = new Recordset(data, fields, this.Delimiters[0], '\n');
             }
             return retVal;
@@ -90,16 +94,18 @@ namespace iomgr
         
         private bool WriteData(string source, Recordset data, bool append)
         {
+            // An append that adds the table to the file writes the heading as a full save does.
+            bool newTable = !File.Exists(location) || !ReadFromFile(location).Contains("[" + source + "]");
             // Registers the table's columns and types the first time this source is written. This
             // rewrites the "TableSpecs" table in the file before the data is written.
             UpdateTableSpec(source, data);
             char[] delimiter = this.Delimiters.ToCharArray();
             string allData = "";
             
-            // The heading row is written only on a full save and only when a third delimiter
-            // exists. The default ",\n\n" has three delimiters, so a save writes the column names
-            // as the first line.
-            if(delimiter.Length > 2 && !append)
+            // The heading row is written on a full save or a new table, and only when a third
+            // delimiter exists. The default ",\n\n" has three delimiters, so a save writes the
+            // column names as the first line.
+            if(delimiter.Length > 2 && (!append || newTable))
             {
                 string colData = "";
                 foreach(string aField in data.Fields)
@@ -180,6 +186,13 @@ namespace iomgr
         private void UpdateTableSpec(string source, Recordset data)
         {
             bool foundSpec = false;
+            // The specs already in the file are read first, so rewriting them keeps the tables
+            // that another factory registered.
+            DataFileFactory specFile = new DataFileFactory(location);
+            specFile.Delimiters = ";";
+            Recordset savedSpecs = specFile.GetData("TableSpecs", "SpecName,Fields,Types");
+            if(savedSpecs.Count > 0)
+                tableSpecs = savedSpecs;
             tableSpecs.MoveFirst();
             while(!tableSpecs.EOF)
             {

@@ -34,7 +34,7 @@ namespace iomgr
         [Fact]
         public void GetDataReadsTheTableUpToItsFirstBlankLine()
         {
-            string path = NewFile("[Other]\n9,Fig\n\n[Orders]\n1,Apple\n2,Pear\n\n3,Plum\n");
+            string path = NewFile("[Other]\nId,Name\n9,Fig\n\n[Orders]\nId,Name\n1,Apple\n2,Pear\n\n3,Plum\n");
             IDataFactory factory = new DataFileFactory(path);
             Assert.Equal("1;Apple|2;Pear", Read(factory, "Orders", "SELECT Name, Id FROM Orders"));
             Recordset none = new DataFileFactory(path + ".missing").GetData("Orders", "Id");
@@ -58,12 +58,13 @@ namespace iomgr
         [Fact]
         public void SaveDataReplacesOnlyThatTableAndRegistersItsSpec()
         {
-            DataFileFactory factory = new DataFileFactory(NewFile(null));
-            Assert.True(factory.SaveData("Orders", Headed("Id,Name]1,Apple\n2,Pear")));
+            string path = NewFile(null);
+            Assert.True(new DataFileFactory(path).SaveData("Orders", Headed("Id,Name]1,Apple\n2,Pear")));
+            DataFileFactory factory = new DataFileFactory(path);
             factory.SaveData("Stock", Headed("Item]Apple"));
             factory.SaveData("Orders", Headed("Id,Name]3,Plum"));
-            Assert.Equal("Id;Name|3;Plum", Read(factory, "Orders", "Id, Name"));
-            Assert.Equal("Item|Apple", Read(factory, "Stock", "Item"));
+            Assert.Equal("3;Plum", Read(factory, "Orders", "Id, Name"));
+            Assert.Equal("Apple", Read(factory, "Stock", "Item"));
             factory.Delimiters = ";";
             Assert.Equal("TableSpecs;SpecName,Fields,Types;String,String,String|Orders;Id,Name;System.String,System.String"
                 + "|Stock;Item;System.String", Read(factory, "TableSpecs", "SpecName, Fields, Types"));
@@ -83,7 +84,7 @@ namespace iomgr
         [Fact]
         public void AppendDataAddsRowsAtTheTablesEndOrAddsTheTable()
         {
-            DataFileFactory factory = new DataFileFactory(NewFile("[Orders]\r\n1,Apple\r\n\r\n[Stock]\r\nApple\r\n\r\n"));
+            DataFileFactory factory = new DataFileFactory(NewFile("[Orders]\r\nId,Name\r\n1,Apple\r\n\r\n[Stock]\r\nItem\r\nApple\r\n\r\n"));
             Assert.True(factory.AppendData("Orders", new Recordset("2,Pear", new[] {"Id", "Name"}, ',', '\n')));
             factory.AppendData("Prices", new Recordset("Apple,3", new[] {"Item", "Price"}, ',', '\n'));
             Assert.Equal("1;Apple|2;Pear", Read(factory, "Orders", "Id, Name"));
