@@ -61,10 +61,10 @@ namespace iomgr
                 else
                     data = (data + " ").Substring((data + tableSpecDelimiter).IndexOf(tableSpecDelimiter) + 1).TrimEnd();
             }
-            char rD = '\n';
+            char rowDelimiter = '\n';
             if(columnRowAndHeadingDelimiters.Length > 1)
-                rD = columnRowAndHeadingDelimiters[1];
-            RetrieveData(data, columnRowAndHeadingDelimiters[0], rD);
+                rowDelimiter = columnRowAndHeadingDelimiters[1];
+            RetrieveData(data, columnRowAndHeadingDelimiters[0], rowDelimiter);
         }
         
         private void RetrieveData(string data, char colDelimiter, char rowDelimiter)
@@ -131,8 +131,7 @@ namespace iomgr
         {
             // Changes to the current row are accepted before the cursor moves to the new row.
             Update();
-            System.Data.DataRow dRow = table.NewRow();
-            table.Rows.Add(dRow);
+            table.Rows.Add(table.NewRow());
             rowIndex = table.Rows.Count - 1;
             return true;
         }
@@ -153,7 +152,7 @@ namespace iomgr
                     this.AddField(colName, typeof(String));
                 }
                 this[colName] = aColumn;
-                c = (c + 1);
+                c++;
             }
             return true;
         }
