@@ -82,13 +82,13 @@ namespace iomgr
                 string item = "";
                 // Out-of-range rows or columns read as "" instead of throwing. Writes to them are
                 // ignored.
-                if(!(table.Rows.Count <= rowIndex || table.Columns.Count <= index))
+                if(rowIndex < table.Rows.Count && index < table.Columns.Count)
                     item = table.Rows[rowIndex][index] + "";
                 return item;
             }
             set
             {
-                if(!(table.Rows.Count <= rowIndex || table.Columns.Count <= index))
+                if(rowIndex < table.Rows.Count && index < table.Columns.Count)
                     table.Rows[rowIndex][index] = value;
             }
         }
@@ -98,7 +98,7 @@ namespace iomgr
             get
             {
                 string item = "";
-                if(!(table.Rows.Count <= rowIndex || !table.Columns.Contains(fieldName)))
+                if(rowIndex < table.Rows.Count && table.Columns.Contains(fieldName))
                     item = table.Rows[rowIndex][fieldName] + "";
                 return item;
             }
@@ -106,7 +106,7 @@ namespace iomgr
             {
                 // Setting an unknown field name adds it as a string column first. This happens
                 // only when a current row exists.
-                if(!(table.Rows.Count <= rowIndex))
+                if(rowIndex < table.Rows.Count)
                 {
                     if(!table.Columns.Contains(fieldName))
                         AddField(fieldName, typeof(String));
@@ -119,7 +119,7 @@ namespace iomgr
         public bool AddField(string fieldName, Type dataType)
         {
             bool retVal = false;
-            if(!(table.Columns.Contains(fieldName)))
+            if(!table.Columns.Contains(fieldName))
             {
                 table.Columns.Add(fieldName, dataType);
                 retVal = true;
@@ -175,7 +175,7 @@ namespace iomgr
             {
                 // An out-of-range value leaves the cursor where it is and sets eof. bof is set
                 // only for a negative value or an empty table.
-                if(!(table.Rows.Count <= value || value < 0))
+                if(value < table.Rows.Count && value >= 0)
                 {
                     Update();
                     rowIndex = value;
@@ -247,7 +247,7 @@ namespace iomgr
         public bool MovePrevious()
         {
             bool retVal = false;
-            if(!(table.Rows.Count <= 0 || rowIndex <= 0))
+            if(table.Rows.Count > 0 && rowIndex > 0)
             {
                 Update();
                 rowIndex--;
@@ -265,7 +265,7 @@ namespace iomgr
             {
                 // Accepts pending changes on the current row. Errors, such as an index into an
                 // empty table, are stored and not thrown, and the result is false.
-                if(!(table.Rows[rowIndex].RowState == DataRowState.Unchanged))
+                if(table.Rows[rowIndex].RowState != DataRowState.Unchanged)
                     table.Rows[rowIndex].AcceptChanges();
                 retVal = true;
             }
