@@ -28,10 +28,9 @@ namespace iomgr
             if(File.Exists(this.location))
             {
                 bool foundIt = false;
-                string f = ReadFromFile(this.location);
                 // The file is read back with "\n" line ends, because ReadFromFile rebuilds each
                 // line with "\n" after ReadLine has stripped the CR/LF.
-                string[] fileContent = f.Split('\n');            
+                string[] fileContent = ReadFromFile(this.location).Split('\n');
                 foreach(string aLine in fileContent)
                 {	
                     // If the same header appears more than once, the text collected so far is
@@ -78,8 +77,7 @@ namespace iomgr
                 qry = qry.Substring(0, fromPos);
             // Every space is removed, not only the ones at the ends, so "a, b" yields the fields
             // "a" and "b".
-            string formatedQry = qry.Replace(" ", "");
-            return formatedQry.Split(',');
+            return qry.Replace(" ", "").Split(',');
         }
 
         public bool AppendData(string source, Recordset data)
@@ -149,8 +147,7 @@ namespace iomgr
             {
                 bool foundIt = false;
                 string newContent = "";
-                string f = ReadFromFile(this.location);
-                string[] fileContent = f.Split('\n');            
+                string[] fileContent = ReadFromFile(this.location).Split('\n');
                 foreach(string aLine in fileContent)
                 {	
                     // Inside the target table, foundIt stays true until the next "[...]" header
@@ -241,8 +238,7 @@ namespace iomgr
             }
             // The column names and the types part are joined. types already starts with ";", so
             // one separator ends up between them. A table with no columns gives empty parts.
-            fields = fields.Substring(0, Math.Max(fields.Length - 1, 0)) + types.Substring(0, types.Length - 1);
-            return fields;
+            return fields.Substring(0, Math.Max(fields.Length - 1, 0)) + types.Substring(0, types.Length - 1);
         }
         
         private static void CreateFile(string fileName, string allData)
